@@ -33,7 +33,7 @@ namespace KNmActpaWCF
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8731;
             ServiceHost host = Open(port);
-            Console.WriteLine("KNmActpaWCF escuchando en net.tcp://localhost:" + port + "/KNmActpaWCF");
+            Console.WriteLine("KNmActpaWCF escuchando en " + host.Description.Endpoints[0].Address);
             while (Console.In.ReadLine() != null)
             {
             }
@@ -78,9 +78,10 @@ namespace KNmActpaWCF
             Log("AS_ApplyUpdates", ProviderName, Delta);
             lock (providers)
             {
-                if (!providers.ContainsKey(ProviderName))
-                    providers[ProviderName] = new List<string>();
-                providers[ProviderName].AddRange(Records(Delta));
+                List<string> records;
+                if (!providers.TryGetValue(ProviderName, out records))
+                    providers[ProviderName] = records = new List<string>();
+                records.AddRange(Records(Delta));
             }
             ErrorCount = 0;
             return null;
