@@ -56,6 +56,8 @@ namespace KNmActpaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmActpaWCF>(valueA, valueB).Channel;
         }
 
@@ -89,14 +91,9 @@ namespace KNmActpaBD
                 else
                     return res;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (res == null)
-                    return DBNull.Value;
-                else
-                    return res;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -316,13 +313,13 @@ namespace KNmActpaBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -528,17 +525,9 @@ namespace KNmActpaBD
 
                 return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] pAtDatosIN = (object[])pDataIN;
-                object[] pAtDatosOut;
-                int result = com.EjecutarSQL(pAtDatosIN, out pAtDatosOut, out pStError);
-
-                pDataOUT = pAtDatosOut;
-
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KNmActpaBD;
 using Xunit;
 
@@ -13,7 +15,23 @@ public class KNmActpaTests : IDisposable
     private readonly int port;
     private ServiceHost host;
     private readonly KNmActpa kactus = new KNmActpa();
-    private readonly StringWriter serverLog = new StringWriter();
+    private readonly ServerLog serverLog = new ServerLog();
+
+    // Registro del servidor que, para la operacion indicada, tarda en contestar una vez.
+    private class ServerLog : StringWriter
+    {
+        public string Slow;
+
+        public override void WriteLine(string value)
+        {
+            if (Slow != null && value.StartsWith(Slow + " "))
+            {
+                Slow = null;
+                Thread.Sleep(2000);
+            }
+            base.WriteLine(value);
+        }
+    }
 
     public KNmActpaTests()
     {
@@ -48,6 +66,13 @@ public class KNmActpaTests : IDisposable
     {
         host.Abort();
         host = KNmActpaWCF.KNmActpaWCF.Open(port);
+    }
+
+    private void TimeOutNextCall(string operation)
+    {
+        serverLog.Slow = operation;
+        object channel = typeof(KNmActpa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus);
+        ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
     }
 
     private static string Text(object packet)
@@ -88,6 +113,10 @@ public class KNmActpaTests : IDisposable
         Assert.Contains("AS_GetRecords clientes | 1 |  | [filtro]", serverLog.ToString());
 
         Assert.Equal("2;Luis", Text(kactus.AS_RowRequest("clientes", 1, 0, ref ownerData)));
+
+        Login("ana");
+        TimeOutNextCall("AS_ApplyUpdates");
+        Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("clientes", Encoding.UTF8.GetBytes("3;Eva"), 0, out errorCount, ref ownerData));
     }
 
     [Fact]
@@ -143,6 +172,9 @@ public class KNmActpaTests : IDisposable
 
         Assert.Equal(1, kactus.EjecutarSQL(new object[] { "" }, out dataOut, out error));
         Assert.Equal("No hay sentencia SQL", error);
+
+        TimeOutNextCall("EjecutarSQL");
+        Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "INSERT 1" }, out dataOut, out error));
     }
 
     [Fact]
@@ -163,6 +195,7 @@ public class KNmActpaTests : IDisposable
         RestartServer();
         object dataOut;
         string error;
+        Assert.Equal(0, kactus.Progreso(new object[] { "" }, out dataOut, out error));
         Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 2" }, out dataOut, out error));
         Assert.Equal(new object[] { "SELECT 2", "ana" }, (object[])dataOut);
     }
