@@ -112,7 +112,7 @@ namespace KNmActpaBD
                 Params = "";
 
             object[] par;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 par = (object[])Params;
             else
             {
@@ -269,7 +269,6 @@ namespace KNmActpaBD
             try
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
-                return;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -449,9 +448,7 @@ namespace KNmActpaBD
             try
             {
                 object[] pAtDatosIN = (object[])pDataIN;
-                int result = com.GenerarRMT(pAtDatosIN);
-
-                return result;
+                return com.GenerarRMT(pAtDatosIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
